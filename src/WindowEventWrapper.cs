@@ -1,0 +1,60 @@
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Windows.Interop;
+
+/// <summary>
+/// Relays window messages from the HwndSource hook to the native window action.
+/// </summary>
+public class WindowEventWrapper : Wrapper
+{
+  private unsafe IManagedWPFWindowAction* m_pAction;
+
+  private MarshalableWPFWrapper m_pWrapper;
+
+  public unsafe WindowEventWrapper(IManagedWPFWindowAction* pAction, MarshalableWPFWrapper pWrapper)
+  {
+    bool flag = false;
+    try
+    {
+      m_pAction = pAction;
+      m_pWrapper = pWrapper;
+      flag = true;
+    }
+    finally
+    {
+      if (!flag)
+      {
+        base.Dispose(true);
+      }
+    }
+  }
+
+  /// <summary>
+  /// Needs the owning wrapper's HwndSource to still be set. Otherwise the hook is left in place.
+  /// </summary>
+  public override void Release()
+  {
+    HwndSource hwndSource = m_pWrapper.GetHwndSource();
+    if (null != hwndSource)
+    {
+      hwndSource.RemoveHook((HwndSourceHook)GetDelegate());
+    }
+  }
+
+  [HandleProcessCorruptedStateExceptions]
+  protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+  {
+    if (disposing)
+    {
+      try
+      {
+        return;
+      }
+      finally
+      {
+        base.Dispose(true);
+      }
+    }
+    base.Dispose(false);
+  }
+}
