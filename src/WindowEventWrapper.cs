@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Windows.Interop;
@@ -27,6 +28,15 @@ public class WindowEventWrapper : Wrapper
         base.Dispose(true);
       }
     }
+  }
+
+  /// <summary>
+  /// HwndSourceHook that passes every message to the window action and leaves it unhandled.
+  /// </summary>
+  public unsafe IntPtr ChildHwndSourceHook(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+  {
+    m_pAction->WindowProc(hwnd, msg, wParam, lParam);
+    return IntPtr.Zero;
   }
 
   /// <summary>
