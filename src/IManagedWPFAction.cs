@@ -29,8 +29,8 @@ public struct IManagedWPFAction
     {
       ((delegate* unmanaged[Thiscall]<IManagedWPFAction*, IntPtr, IntPtr, IntPtr, void>)m_pVtable[0])(pThis, pElementNameVariant, pNameVariant, pValueVariant);
     }
-    Module1.VariantClear(pElementNameVariant);
-    Module1.VariantClear(pNameVariant);
-    Module1.VariantClear(pValueVariant);
+    NativeMethods.VariantClear(pElementNameVariant);
+    NativeMethods.VariantClear(pNameVariant);
+    NativeMethods.VariantClear(pValueVariant);
   }
 }

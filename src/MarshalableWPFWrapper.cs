@@ -218,9 +218,9 @@ public class MarshalableWPFWrapper : MarshalByRefObject
     if (ptr != null && *(byte*)ptr != 0)
     {
       HwndSource pWndSource = m_pWndSource;
-      if (pWndSource != null && Module1.IsWindow(pWndSource.Handle))
+      if (pWndSource != null && NativeMethods.IsWindow(pWndSource.Handle))
       {
-        _ = Module1.ShowWindow(m_pWndSource.Handle, ShowWindowCommands.SW_SHOWNOACTIVATE);
+        _ = NativeMethods.ShowWindow(m_pWndSource.Handle, ShowWindowCommands.SW_SHOWNOACTIVATE);
         m_pWndSource.ContentRendered -= OnContentRendered;
       }
     }

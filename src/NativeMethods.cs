@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 /// <summary>
 /// The Win32 and OLE functions that the wrappers call directly.
 /// </summary>
-internal static class Module1
+internal static class NativeMethods
 {
   [DllImport("user32.dll")]
   [return: MarshalAs(UnmanagedType.Bool)]
