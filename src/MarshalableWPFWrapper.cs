@@ -336,8 +336,7 @@ public class MarshalableWPFWrapper : MarshalByRefObject
   {
     if (m_pWndSource != null)
     {
-      IntPtr phwndParent = new IntPtr(pColor);
-      uint num = (uint)Marshal.GetObjectForNativeVariant(phwndParent);
+      uint num = (uint)Marshal.GetObjectForNativeVariant((IntPtr)pColor);
       Color color = Color.FromRgb((byte)num, (byte)(num >> 8), (byte)(num >> 16));
       Color backgroundColor = m_pWndSource.CompositionTarget.BackgroundColor;
       if (color != backgroundColor)
@@ -400,8 +399,7 @@ public class MarshalableWPFWrapper : MarshalByRefObject
     }
     string[] array = new string[list.Count];
     list.CopyTo(array, 0);
-    IntPtr phwndParent = (IntPtr)pVariant;
-    Marshal.GetNativeVariantForObject(array, phwndParent);
+    Marshal.GetNativeVariantForObject(array, (IntPtr)pVariant);
   }
 
   public unsafe void GetEvents(void* pVariant, void* pElementName)
@@ -426,8 +424,7 @@ public class MarshalableWPFWrapper : MarshalByRefObject
     }
     string[] array = new string[list.Count];
     list.CopyTo(array, 0);
-    IntPtr phwndParent = (IntPtr)pVariant;
-    Marshal.GetNativeVariantForObject(array, phwndParent);
+    Marshal.GetNativeVariantForObject(array, (IntPtr)pVariant);
   }
 
   /// <summary>
@@ -480,8 +477,7 @@ public class MarshalableWPFWrapper : MarshalByRefObject
       if (propDescriptor != null)
       {
         object value = propDescriptor.GetValue(element);
-        IntPtr phwndParent = (IntPtr)pPropValue;
-        Marshal.GetNativeVariantForObject(value, phwndParent);
+        Marshal.GetNativeVariantForObject(value, (IntPtr)pPropValue);
       }
     }
   }
@@ -502,8 +498,7 @@ public class MarshalableWPFWrapper : MarshalByRefObject
           string text = value.ToString();
           if (text != null)
           {
-            IntPtr phwndParent = (IntPtr)pPropValue;
-            Marshal.GetNativeVariantForObject(text, phwndParent);
+            Marshal.GetNativeVariantForObject(text, (IntPtr)pPropValue);
           }
         }
       }
@@ -523,8 +518,7 @@ public class MarshalableWPFWrapper : MarshalByRefObject
         string text = eventDescriptor.EventType.ToString();
         if (text != null)
         {
-          IntPtr phwndParent = (IntPtr)pValue;
-          Marshal.GetNativeVariantForObject(text, phwndParent);
+          Marshal.GetNativeVariantForObject(text, (IntPtr)pValue);
         }
       }
     }
@@ -594,8 +588,7 @@ public class MarshalableWPFWrapper : MarshalByRefObject
     }
     string[] array = new string[list.Count];
     list.CopyTo(array, 0);
-    IntPtr phwndParent = (IntPtr)pVariant;
-    Marshal.GetNativeVariantForObject(array, phwndParent);
+    Marshal.GetNativeVariantForObject(array, (IntPtr)pVariant);
   }
 
   /// <summary>
@@ -649,8 +642,7 @@ public class MarshalableWPFWrapper : MarshalByRefObject
   /// </summary>
   public unsafe void GetLastErrorText(void* pErrorText)
   {
-    IntPtr phwndParent = (IntPtr)pErrorText;
-    Marshal.GetNativeVariantForObject(m_pstrLastError, phwndParent);
+    Marshal.GetNativeVariantForObject(m_pstrLastError, (IntPtr)pErrorText);
     m_pstrLastError = "";
   }
 
@@ -699,8 +691,7 @@ public class MarshalableWPFWrapper : MarshalByRefObject
     }
     string[] array = new string[list.Count];
     list.CopyTo(array, 0);
-    IntPtr phwndParent = (IntPtr)pVariant;
-    Marshal.GetNativeVariantForObject(array, phwndParent);
+    Marshal.GetNativeVariantForObject(array, (IntPtr)pVariant);
   }
 
   /// <summary>
