@@ -61,17 +61,14 @@ public class MarshalableWPFWrapper : MarshalByRefObject
       // Any non-zero double counts as true. For example, 0.5 gives true and 0.0 gives false.
       if (pProp.PropertyType.FullName == "System.Boolean" && pValue.GetType().FullName == "System.Double")
       {
-        bool flag = 0.0 != Convert.ToDouble(pValue);
-        pProp.SetValue(pElement, flag);
+        pProp.SetValue(pElement, 0.0 != Convert.ToDouble(pValue));
         return 0;
       }
       // The cast throws unless the value is a boxed double. Rounding follows Convert.ToInt32, so
       // 1.6 becomes 2, which is Visibility.Hidden.
       if (pProp.PropertyType.FullName == "System.Windows.Visibility")
       {
-        double value = (double)pValue;
-        int num = Convert.ToInt32(value);
-        pProp.SetValue(pElement, (Visibility)num);
+        pProp.SetValue(pElement, (Visibility)Convert.ToInt32((double)pValue));
         return 0;
       }
       if (pProp.Converter.CanConvertFrom(pValue.GetType()))
@@ -134,10 +131,9 @@ public class MarshalableWPFWrapper : MarshalByRefObject
     FrameworkElement result = null;
     if (strElementName.Length > 0)
     {
-      FrameworkElement pElement = m_pElement;
-      if (pElement != null)
+      if (m_pElement != null)
       {
-        result = (LogicalTreeHelper.FindLogicalNode(pElement, strElementName) as FrameworkElement);
+        result = LogicalTreeHelper.FindLogicalNode(m_pElement, strElementName) as FrameworkElement;
       }
     }
     else
@@ -169,20 +165,18 @@ public class MarshalableWPFWrapper : MarshalByRefObject
   }
 
   /// <summary>
-  /// Matches on the part of the transform's type name after the last dot. For
-  /// "System.Windows.Media.ScaleTransform", the start index is 21 and the length is 37 - 21 - 1 =
-  /// 15, giving "ScaleTransform". Only the first child of that type is returned.
+  /// Matches on the part of the transform's type name after the last dot, so
+  /// "System.Windows.Media.ScaleTransform" gives "ScaleTransform". Only the first child of that type
+  /// is returned.
   /// </summary>
   private Transform GetTransform(TransformGroup pGroup, string strName)
   {
     if (pGroup != null)
     {
-      foreach (object current in pGroup.Children)
+      foreach (Transform transform in pGroup.Children)
       {
-        Transform transform = (Transform)current;
         string text = transform.ToString();
-        int length = -1 - text.LastIndexOf(".");
-        text = text.Substring(text.LastIndexOf(".") + 1, text.Length + length);
+        text = text.Substring(text.LastIndexOf(".") + 1);
         if (text == strName)
         {
           return transform;
@@ -214,20 +208,17 @@ public class MarshalableWPFWrapper : MarshalByRefObject
   /// </summary>
   private unsafe void OnContentRendered(object sender, EventArgs args)
   {
-    bool* ptr = m_pbSichtbarWPF;
-    if (ptr != null && *(byte*)ptr != 0)
+    if (m_pbSichtbarWPF != null && *m_pbSichtbarWPF)
     {
-      HwndSource pWndSource = m_pWndSource;
-      if (pWndSource != null && NativeMethods.IsWindow(pWndSource.Handle))
+      if (m_pWndSource != null && NativeMethods.IsWindow(m_pWndSource.Handle))
       {
-        _ = NativeMethods.ShowWindow(m_pWndSource.Handle, ShowWindowCommands.SW_SHOWNOACTIVATE);
+        NativeMethods.ShowWindow(m_pWndSource.Handle, ShowWindowCommands.SW_SHOWNOACTIVATE);
         m_pWndSource.ContentRendered -= OnContentRendered;
       }
     }
-    bool* ptr2 = m_pbWPFFirstEventContentRendered;
-    if (ptr2 != null)
+    if (m_pbWPFFirstEventContentRendered != null)
     {
-      *(sbyte*)ptr2 = 1;
+      *m_pbWPFFirstEventContentRendered = true;
     }
   }
 
@@ -316,8 +307,7 @@ public class MarshalableWPFWrapper : MarshalByRefObject
             num = 6;
             m_pWndSource.RootVisual = m_pElement;
             num = 7;
-            IntPtr handle = m_pWndSource.Handle;
-            m_pCurrentHandle = ((void*)handle);
+            m_pCurrentHandle = (void*)m_pWndSource.Handle;
           }
         }
       }
@@ -338,8 +328,7 @@ public class MarshalableWPFWrapper : MarshalByRefObject
     {
       uint num = (uint)Marshal.GetObjectForNativeVariant((IntPtr)pColor);
       Color color = Color.FromRgb((byte)num, (byte)(num >> 8), (byte)(num >> 16));
-      Color backgroundColor = m_pWndSource.CompositionTarget.BackgroundColor;
-      if (color != backgroundColor)
+      if (color != m_pWndSource.CompositionTarget.BackgroundColor)
       {
         m_pWndSource.CompositionTarget.BackgroundColor = color;
       }
@@ -370,15 +359,13 @@ public class MarshalableWPFWrapper : MarshalByRefObject
   {
     string strElementName = (string)Marshal.GetObjectForNativeVariant((IntPtr)pElementName);
     List<string> list = new List<string>();
-    FrameworkElement frameworkElement = m_pElement;
-    if (frameworkElement != null)
+    if (m_pElement != null)
     {
-      FrameworkElement element = (FrameworkElement)LogicalTreeHelper.FindLogicalNode(frameworkElement, strElementName);
+      FrameworkElement element = (FrameworkElement)LogicalTreeHelper.FindLogicalNode(m_pElement, strElementName);
       if (element != null)
       {
-        foreach (object current in TypeDescriptor.GetProperties(element))
+        foreach (PropertyDescriptor propertyDescriptor in TypeDescriptor.GetProperties(element))
         {
-          PropertyDescriptor propertyDescriptor = (PropertyDescriptor)current;
           if (propertyDescriptor != null)
           {
             if (!propertyDescriptor.PropertyType.IsClass)
@@ -406,15 +393,13 @@ public class MarshalableWPFWrapper : MarshalByRefObject
   {
     string strElementName = (string)Marshal.GetObjectForNativeVariant((IntPtr)pElementName);
     List<string> list = new List<string>();
-    FrameworkElement frameworkElement = m_pElement;
-    if (frameworkElement != null)
+    if (m_pElement != null)
     {
-      FrameworkElement element = (FrameworkElement)LogicalTreeHelper.FindLogicalNode(frameworkElement, strElementName);
+      FrameworkElement element = (FrameworkElement)LogicalTreeHelper.FindLogicalNode(m_pElement, strElementName);
       if (element != null)
       {
-        foreach (object current in TypeDescriptor.GetEvents(element))
+        foreach (EventDescriptor eventDescriptor in TypeDescriptor.GetEvents(element))
         {
-          EventDescriptor eventDescriptor = (EventDescriptor)current;
           if (eventDescriptor != null)
           {
             list.Add(eventDescriptor.Name);
@@ -454,10 +439,7 @@ public class MarshalableWPFWrapper : MarshalByRefObject
     ReleaseEventWrappers();
     if (m_pWndSource != null)
     {
-      if (m_pElement != null)
-      {
-        m_pElement = null;
-      }
+      m_pElement = null;
       m_pWndSource = null;
       m_pbSichtbarWPF = null;
       m_pbWPFFirstEventContentRendered = null;
@@ -662,27 +644,19 @@ public class MarshalableWPFWrapper : MarshalByRefObject
       {
         if (transformGroup.Children.Count > 0)
         {
-          foreach (object current in transformGroup.Children)
+          foreach (Transform transform in transformGroup.Children)
           {
-            Transform transform = (Transform)current;
             string text = transform.ToString();
-            int length = -1 - text.LastIndexOf(".");
-            text = text.Substring(text.LastIndexOf(".") + 1, text.Length + length);
+            text = text.Substring(text.LastIndexOf(".") + 1);
             PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(transform);
             if (properties != null && properties.Count > 0)
             {
-              int i = 0;
-              if (0 < properties.Count)
+              for (int i = 0; i < properties.Count; i++)
               {
-                do
+                if (!properties[i].IsReadOnly && properties[i].Name.IndexOf(".") < 0)
                 {
-                  if (!properties[i].IsReadOnly && properties[i].Name.ToString().IndexOf(".") < 0)
-                  {
-                    list.Add(text + "." + properties[i].Name);
-                  }
-                  i++;
+                  list.Add(text + "." + properties[i].Name);
                 }
-                while (i < properties.Count);
               }
             }
           }

@@ -14,20 +14,8 @@ public class WindowEventWrapper : Wrapper
 
   public unsafe WindowEventWrapper(IManagedWPFWindowAction* pAction, MarshalableWPFWrapper pWrapper)
   {
-    bool flag = false;
-    try
-    {
-      m_pAction = pAction;
-      m_pWrapper = pWrapper;
-      flag = true;
-    }
-    finally
-    {
-      if (!flag)
-      {
-        base.Dispose(true);
-      }
-    }
+    m_pAction = pAction;
+    m_pWrapper = pWrapper;
   }
 
   /// <summary>
@@ -54,17 +42,6 @@ public class WindowEventWrapper : Wrapper
   [HandleProcessCorruptedStateExceptions]
   protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
   {
-    if (disposing)
-    {
-      try
-      {
-        return;
-      }
-      finally
-      {
-        base.Dispose(true);
-      }
-    }
-    base.Dispose(false);
+    base.Dispose(disposing);
   }
 }
