@@ -73,8 +73,8 @@ public class MarshalableWPFWrapper : MarshalByRefObject
       }
       if (pProp.Converter.CanConvertFrom(pValue.GetType()))
       {
-        object value2 = pProp.Converter.ConvertFrom(pValue);
-        pProp.SetValue(pElement, value2);
+        object pConvertedValue = pProp.Converter.ConvertFrom(pValue);
+        pProp.SetValue(pElement, pConvertedValue);
       }
       else
       {
@@ -259,54 +259,54 @@ public class MarshalableWPFWrapper : MarshalByRefObject
   [STAThread]
   public unsafe void* ShowXaml(void* phWnd, int nleft, int nRight, int nHeight, int nWidth, void* pXamlFileName, void* pColor, bool* pbSichtbarWPF, bool* pbWPFFirstEventContentRendered)
   {
-    int num = 0;
+    int nStep = 0;
     FileStream fileStream = null;
     try
     {
-      string text = (string)Marshal.GetObjectForNativeVariant((IntPtr)pXamlFileName);
+      string strXamlFileName = (string)Marshal.GetObjectForNativeVariant((IntPtr)pXamlFileName);
       // FileShare.None locks the file while it is parsed. The stream is closed after the try block
       // on both paths.
-      fileStream = new FileStream(text, FileMode.Open, FileAccess.Read, FileShare.None);
-      num = 1;
+      fileStream = new FileStream(strXamlFileName, FileMode.Open, FileAccess.Read, FileShare.None);
+      nStep = 1;
       Debug.WriteLine("ShowXaml:");
-      object obj = XamlReader.Load(fileStream);
+      object pRoot = XamlReader.Load(fileStream);
       Debug.WriteLine("Loaded");
-      num = 2;
-      if (obj != null)
+      nStep = 2;
+      if (pRoot != null)
       {
-        UIElement uIElement = obj as UIElement;
-        if (uIElement != null)
+        UIElement pUIElement = pRoot as UIElement;
+        if (pUIElement != null)
         {
-          FrameworkElement pElement = uIElement as FrameworkElement;
+          FrameworkElement pElement = pUIElement as FrameworkElement;
           m_pElement = pElement;
           if (pElement != null)
           {
-            num = 3;
+            nStep = 3;
             m_pbSichtbarWPF = pbSichtbarWPF;
             m_pbWPFFirstEventContentRendered = pbWPFFirstEventContentRendered;
-            // The style is WS_CHILD. Without both flag pointers, WS_VISIBLE and WS_CLIPSIBLINGS
-            // are added because no render callback will show the window.
-            int num2 = 1073741824;
+            // The style is WS_CHILD. Without both flag pointers, WS_VISIBLE is added because no
+            // render callback will show the window.
+            int nStyle = 1073741824;
             if (pbSichtbarWPF == null || pbWPFFirstEventContentRendered == null)
             {
-              num2 = 1342177280;
+              nStyle = 1342177280;
             }
             IntPtr phwndParent = new IntPtr(phWnd);
-            m_pWndSource = new HwndSource(0, num2, 0, nleft, nRight, nWidth, nHeight, text, phwndParent);
-            num = 4;
+            m_pWndSource = new HwndSource(0, nStyle, 0, nleft, nRight, nWidth, nHeight, strXamlFileName, phwndParent);
+            nStep = 4;
             // Runs before RootVisual is assigned so that the first frame already uses the host
             // colour.
             SetBackColor(pColor);
-            num = 5;
+            nStep = 5;
             // Subscribes before RootVisual is set, since assigning RootVisual can trigger the
             // first render.
             if (m_pbWPFFirstEventContentRendered != null)
             {
               m_pWndSource.ContentRendered += OnContentRendered;
             }
-            num = 6;
+            nStep = 6;
             m_pWndSource.RootVisual = m_pElement;
-            num = 7;
+            nStep = 7;
             m_pCurrentHandle = (void*)m_pWndSource.Handle;
           }
         }
@@ -314,7 +314,7 @@ public class MarshalableWPFWrapper : MarshalByRefObject
     }
     catch (Exception ex)
     {
-      m_pstrLastError = string.Format("{0}: ", num) + ex.Message;
+      m_pstrLastError = string.Format("{0}: ", nStep) + ex.Message;
     }
     fileStream?.Close();
     // A failed load returns whatever handle was stored before, which is null on a fresh instance.
@@ -326,8 +326,8 @@ public class MarshalableWPFWrapper : MarshalByRefObject
   {
     if (m_pWndSource != null)
     {
-      uint num = (uint)Marshal.GetObjectForNativeVariant((IntPtr)pColor);
-      Color color = Color.FromRgb((byte)num, (byte)(num >> 8), (byte)(num >> 16));
+      uint nColor = (uint)Marshal.GetObjectForNativeVariant((IntPtr)pColor);
+      Color color = Color.FromRgb((byte)nColor, (byte)(nColor >> 8), (byte)(nColor >> 16));
       if (color != m_pWndSource.CompositionTarget.BackgroundColor)
       {
         m_pWndSource.CompositionTarget.BackgroundColor = color;
@@ -344,9 +344,9 @@ public class MarshalableWPFWrapper : MarshalByRefObject
     if (pHook != null && m_pWndSource != null)
     {
       WindowEventWrapper windowEventWrapper = new WindowEventWrapper((IManagedWPFWindowAction*)pHook, this);
-      Delegate @delegate = Delegate.CreateDelegate(typeof(HwndSourceHook), windowEventWrapper, "ChildHwndSourceHook");
-      m_pWndSource.AddHook((HwndSourceHook)@delegate);
-      windowEventWrapper.SetDelegate(@delegate);
+      Delegate pDelegate = Delegate.CreateDelegate(typeof(HwndSourceHook), windowEventWrapper, "ChildHwndSourceHook");
+      m_pWndSource.AddHook((HwndSourceHook)pDelegate);
+      windowEventWrapper.SetDelegate(pDelegate);
       m_Wrappers.Add(windowEventWrapper);
     }
   }
@@ -516,7 +516,7 @@ public class MarshalableWPFWrapper : MarshalByRefObject
     {
       string strElementName = (string)Marshal.GetObjectForNativeVariant((IntPtr)pElementName);
       string strPropName = (string)Marshal.GetObjectForNativeVariant((IntPtr)pPropName);
-      object objectForNativeVariant = Marshal.GetObjectForNativeVariant((IntPtr)pPropValue);
+      object pValue = Marshal.GetObjectForNativeVariant((IntPtr)pPropValue);
       FrameworkElement element = GetElement(strElementName);
       if (element != null)
       {
@@ -528,12 +528,12 @@ public class MarshalableWPFWrapper : MarshalByRefObject
           {
             propertyWrapper.SetSettingPropValue(true);
           }
-          int propValue = SetPropValue(propDescriptor, element, objectForNativeVariant);
+          int nResult = SetPropValue(propDescriptor, element, pValue);
           if (propertyWrapper != null)
           {
             propertyWrapper.SetSettingPropValue(false);
           }
-          return propValue;
+          return nResult;
         }
       }
     }
@@ -546,25 +546,25 @@ public class MarshalableWPFWrapper : MarshalByRefObject
 
   public unsafe void GetSubElements(void* pVariant, void* pElementName)
   {
-    string text = (string)Marshal.GetObjectForNativeVariant((IntPtr)pElementName);
+    string strElementName = (string)Marshal.GetObjectForNativeVariant((IntPtr)pElementName);
     List<string> list = new List<string>();
     FrameworkElement frameworkElement;
-    if (text.Length == 0)
+    if (strElementName.Length == 0)
     {
       frameworkElement = m_pElement;
     }
     else
     {
-      frameworkElement = GetElement(text);
+      frameworkElement = GetElement(strElementName);
     }
     if (frameworkElement != null)
     {
       foreach (object current in LogicalTreeHelper.GetChildren(frameworkElement))
       {
-        FrameworkElement frameworkElement2 = current as FrameworkElement;
-        if (frameworkElement2 != null && frameworkElement2.Name.Length > 0)
+        FrameworkElement pChild = current as FrameworkElement;
+        if (pChild != null && pChild.Name.Length > 0)
         {
-          list.Add(frameworkElement2.Name);
+          list.Add(pChild.Name);
         }
       }
     }
@@ -588,8 +588,8 @@ public class MarshalableWPFWrapper : MarshalByRefObject
       if (propDescriptor != null)
       {
         PropertyWrapper propertyWrapper = new PropertyWrapper((IManagedWPFAction*)pHook, this, element, propDescriptor);
-        Delegate @delegate = Delegate.CreateDelegate(typeof(EventHandler), propertyWrapper, "EventHandler");
-        propertyWrapper.SetDelegate(@delegate);
+        Delegate pDelegate = Delegate.CreateDelegate(typeof(EventHandler), propertyWrapper, "EventHandler");
+        propertyWrapper.SetDelegate(pDelegate);
         propDescriptor.AddValueChanged(element, (EventHandler)propertyWrapper.GetDelegate());
         m_Wrappers.Add(propertyWrapper);
       }
@@ -611,8 +611,8 @@ public class MarshalableWPFWrapper : MarshalByRefObject
         MethodInfo method = eventWrapper.GetType().GetMethod("EventHandler");
         // Binding one EventHandler method to an arbitrary event type relies on delegate parameter
         // variance.
-        Delegate @delegate = Delegate.CreateDelegate(eventType, eventWrapper, method);
-        eventWrapper.SetDelegate(@delegate);
+        Delegate pDelegate = Delegate.CreateDelegate(eventType, eventWrapper, method);
+        eventWrapper.SetDelegate(pDelegate);
         eventDescriptor.AddEventHandler(element, eventWrapper.GetDelegate());
         m_Wrappers.Add(eventWrapper);
       }
@@ -675,23 +675,23 @@ public class MarshalableWPFWrapper : MarshalByRefObject
   public unsafe int SetTransformProperty(void* pElementName, void* pPropName, void* pPropValue)
   {
     string strElementName = (string)Marshal.GetObjectForNativeVariant((IntPtr)pElementName);
-    string text = (string)Marshal.GetObjectForNativeVariant((IntPtr)pPropName);
-    object objectForNativeVariant = Marshal.GetObjectForNativeVariant((IntPtr)pPropValue);
+    string strPropName = (string)Marshal.GetObjectForNativeVariant((IntPtr)pPropName);
+    object pValue = Marshal.GetObjectForNativeVariant((IntPtr)pPropValue);
     FrameworkElement element = GetElement(strElementName);
     if (element != null)
     {
       TransformGroup transformGroup = GetTransformGroup(element);
       if (transformGroup != null)
       {
-        string text2 = text.Substring(0, text.IndexOf("."));
-        string strName = text.Substring(text2.Length + 1);
-        Transform transform = GetTransform(transformGroup, text2);
+        string strTransformName = strPropName.Substring(0, strPropName.IndexOf("."));
+        string strName = strPropName.Substring(strTransformName.Length + 1);
+        Transform transform = GetTransform(transformGroup, strTransformName);
         if (transform != null)
         {
           PropertyDescriptor propertyDescriptor = TypeDescriptor.GetProperties(transform.GetType())[strName];
           if (propertyDescriptor != null)
           {
-            return SetPropValue(propertyDescriptor, transform, objectForNativeVariant);
+            return SetPropValue(propertyDescriptor, transform, pValue);
           }
         }
       }
@@ -705,8 +705,8 @@ public class MarshalableWPFWrapper : MarshalByRefObject
   /// </summary>
   public unsafe void ReferencePath(void* pPath, void* pGlobalPath)
   {
-    string text = (string)Marshal.GetObjectForNativeVariant((IntPtr)pPath);
-    string text2 = (string)Marshal.GetObjectForNativeVariant((IntPtr)pGlobalPath);
+    string strPath = (string)Marshal.GetObjectForNativeVariant((IntPtr)pPath);
+    string strGlobalPath = (string)Marshal.GetObjectForNativeVariant((IntPtr)pGlobalPath);
     if (m_pResolveWrapper != null)
     {
       m_Wrappers.Remove(m_pResolveWrapper);
@@ -714,11 +714,11 @@ public class MarshalableWPFWrapper : MarshalByRefObject
       m_pResolveWrapper = null;
     }
     EventDescriptor eventDescriptor = TypeDescriptor.GetEvents(AppDomain.CurrentDomain)["AssemblyResolve"];
-    ResolveEventWrapper resolveEventWrapper = new ResolveEventWrapper(text, text2, AppDomain.CurrentDomain, eventDescriptor);
+    ResolveEventWrapper resolveEventWrapper = new ResolveEventWrapper(strPath, strGlobalPath, AppDomain.CurrentDomain, eventDescriptor);
     m_pResolveWrapper = resolveEventWrapper;
     MethodInfo method = resolveEventWrapper.GetType().GetMethod("EventHandler");
-    Delegate @delegate = Delegate.CreateDelegate(typeof(ResolveEventHandler), m_pResolveWrapper, method);
-    m_pResolveWrapper.SetDelegate(@delegate);
+    Delegate pDelegate = Delegate.CreateDelegate(typeof(ResolveEventHandler), m_pResolveWrapper, method);
+    m_pResolveWrapper.SetDelegate(pDelegate);
     eventDescriptor.AddEventHandler(AppDomain.CurrentDomain, m_pResolveWrapper.GetDelegate());
     m_Wrappers.Add(m_pResolveWrapper);
   }
